@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using ItfTools;
-using ItfTools.ViewModels;
 using System;
 using System.Linq;
 using Xamarin.Forms;

@@ -1,4 +1,9 @@
+using QuateviaCommon;
 using ItfTools;
+using Plugin.NFC;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace SelvaLia.Forms {
 	
