@@ -3,7 +3,6 @@
 // once the app settles, prints the current page and any dialog.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -261,8 +260,12 @@ namespace DroidHost
                         ((NFCImplementation)CrossNFC.Current).ReadTag(sCil);
                         break;
                     case "back":
+                        // Not taken by the app: Android closes it.
                         if (!FApp.MainPage.SendBackButtonPressed())
+                        {
+                            FApp.SendSleep();
                             FLoop.Ukonceno = true;
+                        }
                         break;
                     default:
                         sChyba = "gestures: tap, type, enter, pick, scan, nfc, back";

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Xml.Serialization;
 using Npgsql;
-using SelvaLia;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
