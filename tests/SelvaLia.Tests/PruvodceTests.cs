@@ -9,12 +9,14 @@ namespace SelvaLia.Tests
         private static readonly string Rok = DateTime.Today.ToString("yy");
         private static readonly string Den = DateTime.Today.ToString("ddMM");
 
+        private static readonly string[] NaVahu = { "tap Další", "tap Další", "pick Bez černý plody", "tap Další" };
+
         private static string[] Gesta(params string[] AGesta) => Zarizeni.Prihlaseni.Concat(AGesta).ToArray();
 
         private static string[] Prijem(Zarizeni AZarizeni, params string[] AGesta)
         {
             AZarizeni.Nastav();
-            return AZarizeni.Spust(Gesta(new[] { "tap Další", "tap Další", "pick Bez černý plody", "tap Další", "scan <HM:012345>", "tap Další", "tap Další" }.Concat(AGesta).ToArray()))
+            return AZarizeni.Spust(Gesta(NaVahu.Concat(new[] { "scan <HM:012345>", "tap Další", "tap Další" }).Concat(AGesta).ToArray()))
                 .Skip(Zarizeni.Prihlaseni.Length + 7).ToArray();
         }
 
@@ -94,7 +96,7 @@ namespace SelvaLia.Tests
             foreach (Action<cConfiguration> oZmena in new Action<cConfiguration>[] { c => c.BarcodeEnable = false, c => c.BarcodeBroadcast = "com.jiny.broadcast" })
             {
                 oZarizeni.Nastav(oZmena);
-                Assert.Contains("[Zadejte/načtěte hmotnost: 0]", oZarizeni.Spust(Gesta("tap Další", "tap Další", "pick Bez černý plody", "tap Další", "scan <HM:012345>"))[^1]);
+                Assert.Contains("[Zadejte/načtěte hmotnost: 0]", oZarizeni.Spust(Gesta(NaVahu.Append("scan <HM:012345>").ToArray()))[^1]);
             }
         }
 
