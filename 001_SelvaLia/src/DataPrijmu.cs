@@ -132,10 +132,10 @@ namespace SelvaLia
       {
         if (Regex.IsMatch(ABarcode, @"<HM:\d{6}>"))
         {
-          // Reads the six digits right after "<HM:" at the start of the code. They are grams, so
-          // they are used as they are when the unit is "g" and divided by 1000 otherwise:
+          // Reads the six digits of the "<HM:" tag, wherever it stands in the code. They are grams,
+          // so they are used as they are when the unit is "g" and divided by 1000 otherwise:
           // "<HM:012345>" gives 12.345.
-          HmotnostBrutto = ABarcode.Substring(4, 6).ParseAsDouble() / (Produkt?.MJ.ToStringDef("").ToLower() == "g" ? 1.0 : 1000.0);
+          HmotnostBrutto = Regex.Match(ABarcode, @"<HM:(\d{6})>").Groups[1].Value.ParseAsDouble() / (Produkt?.MJ.ToStringDef("").ToLower() == "g" ? 1.0 : 1000.0);
         }
         else
         {

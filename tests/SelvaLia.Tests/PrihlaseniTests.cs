@@ -26,10 +26,11 @@ namespace SelvaLia.Tests
         public void Keypad_DigitsBackspaceAndClearEditThePin()
         {
             using Zarizeni oZarizeni = new Zarizeni();
-            string[] aObrazovky = oZarizeni.Spust("tap 1", "tap 2", "tap backspace", "tap 3", "tap times-circle", "tap backspace");
-            Assert.Contains("[PIN nebo NFC čip: **]", aObrazovky[4]);
-            Assert.Contains(PinPrazdny, aObrazovky[5]);
+            string[] aObrazovky = oZarizeni.Spust("tap backspace", "tap 1", "tap 2", "tap backspace", "tap 3", "tap times-circle", "tap backspace");
+            Assert.Contains(PinPrazdny, aObrazovky[1]);
+            Assert.Contains("[PIN nebo NFC čip: **]", aObrazovky[5]);
             Assert.Contains(PinPrazdny, aObrazovky[6]);
+            Assert.Contains(PinPrazdny, aObrazovky[7]);
         }
 
         [Fact]

@@ -82,7 +82,7 @@ namespace SelvaLia.Forms
                         try {
                             IsWorking = true;
                             if (App.Conf == null) {
-                                App.Conf?.DoLogError("btnLogin_Click", ItfTools.Resources.Strings.err_null_config, null, LogMessageType.Error, MessageBoxButtons.OK, MessageBoxIcon.Error, null);
+                                await DisplayAlert(ItfTools.Resources.Strings.dlg_error, ItfTools.Resources.Strings.err_null_config, ItfTools.Resources.Strings.txt_ok);
                                 break;
                             }
                             // Checked before the PIN so an unreachable server is reported first,
@@ -114,7 +114,7 @@ namespace SelvaLia.Forms
                     case "backspace":
                         // On null or empty text the result is "" rather than a Substring call with
                         // length -1.
-                        edtPin.Text = edtPin.Text?.ToStringDef("") == "" ? "" : edtPin.Text.Substring(0, edtPin.Text.Length - 1);
+                        edtPin.Text = edtPin.Text.ToStringDef("") == "" ? "" : edtPin.Text.Substring(0, edtPin.Text.Length - 1);
                         break;
                     default:
                         edtPin.Text += AData;
