@@ -11,13 +11,17 @@ namespace SelvaLia.Tests
 
         private static readonly string[] NaVahu = { "tap Další", "tap Další", "pick Bez černý plody", "tap Další" };
 
-        private static string[] Gesta(params string[] AGesta) => Zarizeni.Prihlaseni.Concat(AGesta).ToArray();
+        /// <summary>
+        /// Logs in with the sample PIN, then makes the gestures; the screens from the wizard's first on.
+        /// </summary>
+        private static string[] PoPrihlaseni(Zarizeni AZarizeni, params string[] AGesta) =>
+            AZarizeni.Spust(Zarizeni.Prihlaseni.Concat(AGesta).ToArray()).Skip(Zarizeni.Prihlaseni.Length).ToArray();
 
         private static string[] Prijem(Zarizeni AZarizeni, params string[] AGesta)
         {
             AZarizeni.Nastav();
-            return AZarizeni.Spust(Gesta(NaVahu.Concat(new[] { "scan <HM:012345>", "tap Další", "tap Další" }).Concat(AGesta).ToArray()))
-                .Skip(Zarizeni.Prihlaseni.Length + 7).ToArray();
+            return PoPrihlaseni(AZarizeni, NaVahu.Concat(new[] { "scan <HM:012345>", "tap Další", "tap Další" }).Concat(AGesta).ToArray())
+                .Skip(7).ToArray();
         }
 
         [Fact]
@@ -28,9 +32,8 @@ namespace SelvaLia.Tests
                 "insert into SKPPpol (RefAg, RefSKz, Mnozstvi) values (1, 1, 5), (2, 2, 5);");
             using Zarizeni oZarizeni = new Zarizeni();
             oZarizeni.Nastav();
-            string[] aObrazovky = oZarizeni.Spust(Gesta("tap Další", "tap Další", "tap Další", "OK", "pick Bez černý plody", "tap Další",
-                "tap Další", "OK", "scan <HM:012345>", "tap Další", "type Počet přepravek=0", "tap Další", "OK", "type Počet přepravek=3", "tap Další", "tap Odeslat"))
-                .Skip(Zarizeni.Prihlaseni.Length).ToArray();
+            string[] aObrazovky = PoPrihlaseni(oZarizeni, "tap Další", "tap Další", "tap Další", "OK", "pick Bez černý plody", "tap Další",
+                "tap Další", "OK", "scan <HM:012345>", "tap Další", "type Počet přepravek=0", "tap Další", "OK", "type Počet přepravek=3", "tap Další", "tap Odeslat");
             Assert.Contains("{Vyberte...} of: Bez černý plody, Bez černý květ  <rotate>", aObrazovky[2]);
             Assert.Contains("!! Chyba: Produkt není vybrán!", aObrazovky[3]);
             Assert.Contains("{Vyberte...}", aObrazovky[4]);
@@ -48,8 +51,8 @@ namespace SelvaLia.Tests
 
             // Grams are taken as scanned; with two packagings marked default none is chosen.
             Pohoda.Hodnota("update SKz set VPrObalVych = true");
-            aObrazovky = oZarizeni.Spust(Gesta("tap Další", "tap Další", "pick Bez černý květ", "tap Další", "scan <HM:012345>", "tap Další", "OK",
-                "pick Přepravka velká", "tap Další", "type Počet přepravek=2", "tap Další", "tap Odeslat")).Skip(Zarizeni.Prihlaseni.Length).ToArray();
+            aObrazovky = PoPrihlaseni(oZarizeni, "tap Další", "tap Další", "pick Bez černý květ", "tap Další", "scan <HM:012345>", "tap Další", "OK",
+                "pick Přepravka velká", "tap Další", "type Počet přepravek=2", "tap Další", "tap Odeslat");
             Assert.Contains("{Vyberte...} of: Přepravka malá, Přepravka velká", aObrazovky[5]);
             Assert.Contains("!! Chyba: Přepravní obal není vybrán", aObrazovky[6]);
             Assert.Equal($"12342.6|FB{Den}/BK02", Pohoda.Hodnota("select Mnozstvi || '|' || VCislo from SKPPpol where RefAg = 4"));
@@ -61,9 +64,8 @@ namespace SelvaLia.Tests
             Pohoda.Nahraj();
             using Zarizeni oZarizeni = new Zarizeni();
             oZarizeni.Nastav();
-            string[] aObrazovky = oZarizeni.Spust(Gesta("tap Vrácení/Třídění", "tap Další", "tap Další", "type Zadejte/načtěte šarži=fb0000/bc01",
-                "enter Zadejte/načtěte šarži", "OK", "scan FB0112/BC01", "scan 18.5", "tap Další", "tap Další", "tap Odeslat"))
-                .Skip(Zarizeni.Prihlaseni.Length).ToArray();
+            string[] aObrazovky = PoPrihlaseni(oZarizeni, "tap Vrácení/Třídění", "tap Další", "tap Další", "type Zadejte/načtěte šarži=fb0000/bc01",
+                "enter Zadejte/načtěte šarži", "OK", "scan FB0112/BC01", "scan 18.5", "tap Další", "tap Další", "tap Odeslat");
             Assert.Contains("[Zadejte/načtěte šarži: FB0000/BC01]", aObrazovky[4]);
             Assert.Contains("!! Chyba: Šarže nebyla v Pohodě nalezena", aObrazovky[5]);
             Assert.Contains("Produkt:  Bez černý plody\nŠarže:  FB0112/BC01", aObrazovky[7]);
@@ -78,8 +80,7 @@ namespace SelvaLia.Tests
             Pohoda.Nahraj();
             using Zarizeni oZarizeni = new Zarizeni();
             oZarizeni.Nastav();
-            string[] aObrazovky = oZarizeni.Spust(Gesta("tap Další", "tap Zpět", "tap Další", "back", "tap Odhlásit", "Ne", "back", "Ano"))
-                .Skip(Zarizeni.Prihlaseni.Length).ToArray();
+            string[] aObrazovky = PoPrihlaseni(oZarizeni, "tap Další", "tap Zpět", "tap Další", "back", "tap Odhlásit", "Ne", "back", "Ano");
             Assert.Contains("(o) Příjem", aObrazovky[2]);
             Assert.Contains("(o) Příjem", aObrazovky[4]);
             Assert.Contains("!! Dotaz: Chcete se odhlásit? [Ano] [Ne]", aObrazovky[5]);
@@ -96,7 +97,7 @@ namespace SelvaLia.Tests
             foreach (Action<cConfiguration> oZmena in new Action<cConfiguration>[] { c => c.BarcodeEnable = false, c => c.BarcodeBroadcast = "com.jiny.broadcast" })
             {
                 oZarizeni.Nastav(oZmena);
-                Assert.Contains("[Zadejte/načtěte hmotnost: 0]", oZarizeni.Spust(Gesta(NaVahu.Append("scan <HM:012345>").ToArray()))[^1]);
+                Assert.Contains("[Zadejte/načtěte hmotnost: 0]", PoPrihlaseni(oZarizeni, NaVahu.Append("scan <HM:012345>").ToArray())[^1]);
             }
         }
 
