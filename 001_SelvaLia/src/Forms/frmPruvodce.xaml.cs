@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 namespace SelvaLia.Forms {
 	
 	/// <summary>
-	/// Pr⌂vodce p°ebírky bezinek
+	/// Průvodce přebírky bezinek
 	/// </summary>
 	[Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 	public partial class frmPruvodce : Xamarin.Forms.ContentPage {
