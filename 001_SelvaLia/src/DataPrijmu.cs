@@ -55,11 +55,9 @@ namespace SelvaLia
         // uses GetValueOrDefault, so a missing value is sent as 0.
         if (ObalyPocet.HasValue && (Obaly != null))
         {
-          double result = HmotnostBrutto;
           // Tare is the count times the unit packaging weight: 25.0 gross with 3 crates of 0.5
           // gives 23.5.
-          result -= ObalyPocet.Value * Obaly.Hmotnost;
-          return result;
+          return HmotnostBrutto - ObalyPocet.Value * Obaly.Hmotnost;
         }
         return null;
       }
